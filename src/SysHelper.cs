@@ -76,7 +76,14 @@ public class SysHelper
     public static string GetDateByJsonDate(string Value)
     {
         string result = "";
-
+        // /Date(1700000000000+0800)/: milliseconds since 1970-01-01 UTC, then an optional ±hhmm offset
+        var match = System.Text.RegularExpressions.Regex.Match(Value, @"Date\((-?\d+)([+-]\d{4})?\)");
+        if (match.Success)
+        {
+            int offset = match.Groups[2].Success ? int.Parse(match.Groups[2].Value) : 0;
+            result = DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(match.Groups[1].Value)).ToOffset(new TimeSpan(offset / 100, offset % 100, 0))
+                .ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        }
         return result;
     }
 

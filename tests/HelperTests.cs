@@ -51,4 +51,14 @@ public class HelperTests
         Assert.Equal(0m, SysHelper.StrToDecimal(""));
         Assert.Equal(12.5m, SysHelper.StrToDecimal("12.5"));
     }
+
+    [Fact]
+    public void GetDateByJsonDate_AtTheValuesOffset()
+    {
+        Assert.Equal("2023-11-15 06:13:20", SysHelper.GetDateByJsonDate("/Date(1700000000000+0800)/"));
+        Assert.Equal("2023-11-14 22:13:20", SysHelper.GetDateByJsonDate("/Date(1700000000000)/"));
+        Assert.Equal("2023-11-14 16:43:20", SysHelper.GetDateByJsonDate("/Date(1700000000000-0530)/"));
+        Assert.Equal("2023-11-15 06:13:20", SysHelper.GetDateByJsonDate(@"\/Date(1700000000000+0800)\/"));
+        Assert.Equal("", SysHelper.GetDateByJsonDate("2023-11-15"));
+    }
 }
