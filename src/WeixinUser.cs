@@ -17,7 +17,7 @@ public class WeixinUser
     /// </summary>
     public  void insert(string openid,string userid)
     {
-        if (exists(userid)) return ;
+        if (exists(openid)) return ;
         SqlData sqlhelper = new SqlData();
         string sql = "insert into WeixinUserMapping(openid, userid) values(@openid,@userid)";
         sqlhelper.ExceSql(sql, new SqlParameter("@openid", (object)openid ?? string.Empty), new SqlParameter("@userid", (object)userid ?? string.Empty));
@@ -25,8 +25,7 @@ public class WeixinUser
     }
 
     /// <summary>
-    /// Despite the parameter name, the value is matched against the openid column, so insert checks
-    /// whether the userid is already stored as an openid.
+    /// Despite the parameter name, the value is matched against the openid column.
     /// </summary>
     public bool exists(string userid)
     {

@@ -15,4 +15,16 @@ public class WeixinUserTests
         Assert.Equal("u2", user.GetUserId("o2"));
         Assert.Equal("", user.GetUserId("o3"));
     }
+
+    [Fact]
+    public void Insert_SkipsAStoredOpenid()
+    {
+        var user = new WeixinUser();
+        user.insert("o9", "u9");
+        user.insert("o9", "u10");
+        Assert.True(user.exists("o9"));
+        Assert.False(user.exists("u9"));
+        Assert.Equal(1, new SqlData().GetSingle("select count(*) from WeixinUserMapping where openid='o9'"));
+        Assert.Equal("u9", user.GetUserId("o9"));
+    }
 }
