@@ -10,7 +10,7 @@ using System.Text;
 public class SysHelper
 {
     //微信服务域名
-    public static string WeixinServiceIP = "";
+    public static string WeixinServiceIP = "https://api.weixin.qq.com";
     /// <summary>
     /// 数据库连接字符串
     /// </summary>

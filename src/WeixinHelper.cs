@@ -33,7 +33,7 @@ public class WeixinHelper
     /// <param name="appsecret"></param>
     public WeixinHelper( string appid, string appsecret)
     {
-        string url = "https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid=" + appid + "&secret=" + appsecret;
+        string url = SysHelper.WeixinServiceIP + "/cgi-bin/token?grant_type=client_credential&appid=" + appid + "&secret=" + appsecret;
         string json = SysHelper.HttpGet(url);
         JObject jObject = (JObject)JsonConvert.DeserializeObject(json);
         access_token = jObject["access_token"].ToString();
@@ -50,7 +50,7 @@ public class WeixinHelper
        
         // The token is taken from the access_token property, so this instance must have been built
         // with appid and secret or have had the token set.
-        string url = "https://api.weixin.qq.com/cgi-bin/menu/create?access_token=" + access_token;        
+        string url = SysHelper.WeixinServiceIP + "/cgi-bin/menu/create?access_token=" + access_token;        
         return SysHelper.HttpPost(url, body,"application/json; encoding=utf-8" );
     }
 
@@ -61,7 +61,7 @@ public class WeixinHelper
     /// </summary>
     public string GetOpenId(string c_code, string appid, string secret)
     {
-        string url = "https://api.weixin.qq.com/sns/oauth2/access_token?appid=" + appid + "&secret=" + secret + "&code=" + c_code + "&grant_type=authorization_code";
+        string url = SysHelper.WeixinServiceIP + "/sns/oauth2/access_token?appid=" + appid + "&secret=" + secret + "&code=" + c_code + "&grant_type=authorization_code";
         string json = SysHelper.HttpGet(url);
         JObject jObject = (JObject)JsonConvert.DeserializeObject(json);
         return jObject["openid"].ToString();
@@ -70,7 +70,7 @@ public class WeixinHelper
 
     public string SendMsg(string body) {
 
-        string url = "https://api.weixin.qq.com/cgi-bin/message/custom/send?access_token=" + access_token;
+        string url = SysHelper.WeixinServiceIP + "/cgi-bin/message/custom/send?access_token=" + access_token;
         return SysHelper.HttpPost(url, body, "application/json; encoding=utf-8");
     
     }
