@@ -156,35 +156,37 @@ public class SqlServerStub
     // A column's type follows its values: whole numbers as int or bigint, other numbers as float, else nvarchar.
     static void Result(BinaryWriter w, SqliteDataReader reader, List<object[]> rows)
     {
-        var types = new byte[reader.FieldCount];
-        w.Write((byte)0x81); w.Write((short)types.Length);
-        for (int i = 0; i < types.Length; i++)
+        var info = new byte[reader.FieldCount][];
+        w.Write((byte)0x81); w.Write((short)info.Length);
+        for (int i = 0; i < info.Length; i++)
         {
             var values = rows.Select(row => row[i]).Where(v => v != DBNull.Value).ToList();
-            bool whole = values.Count > 0 && values.All(v => v is long);
-            types[i] = whole ? (byte)(values.All(v => (long)v == (int)(long)v) ? 4 : 8)
-                : values.Count > 0 && values.All(v => v is long || v is double) ? (byte)0x6D : (byte)0xE7;
-            w.Write(0); w.Write((short)1);
-            if (types[i] == 0xE7) w.Write(new byte[] { 0xE7, 0x40, 0x1F, 9, 4, 0xD0, 0, 0x34 });
-            else w.Write(new byte[] { types[i] == 0x6D ? (byte)0x6D : (byte)0x26, types[i] == 0x6D ? (byte)8 : types[i] });
+            info[i] = values.Count == 0 || !values.All(v => v is long || v is double) ? new byte[] { 0xE7, 0x40, 0x1F, 9, 4, 0xD0, 0, 0x34 }
+                : values.All(v => v is long) ? new byte[] { 0x26, (byte)(values.All(v => (long)v == (int)(long)v) ? 4 : 8) }
+                : new byte[] { 0x6D, 8 };
+            w.Write(0); w.Write((short)1); w.Write(info[i]);
             string name = reader.GetName(i); // SQLite names an expression by its text: cut it to SQL Server's 128
             BVarChar(w, name.Length > 128 ? name.Substring(0, 128) : name);
         }
         foreach (var row in rows)
         {
             w.Write((byte)0xD1);
-            for (int i = 0; i < types.Length; i++)
+            for (int i = 0; i < info.Length; i++)
             {
                 var v = row[i];
-                if (types[i] == 0xE7)
+                if (info[i][0] == 0xE7)
                 {
                     var text = v == DBNull.Value ? null : Encoding.Unicode.GetBytes(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
                     w.Write((ushort)(text?.Length ?? 0xFFFF)); if (text != null) w.Write(text);
                 }
                 else if (v == DBNull.Value) w.Write((byte)0);
-                else if (types[i] == 0x6D) { w.Write((byte)8); w.Write(Convert.ToDouble(v)); }
-                else if (types[i] == 4) { w.Write((byte)4); w.Write((int)(long)v); }
-                else { w.Write((byte)8); w.Write((long)v); }
+                else
+                {
+                    w.Write(info[i][1]);
+                    if (info[i][0] == 0x6D) w.Write(Convert.ToDouble(v));
+                    else if (info[i][1] == 4) w.Write((int)(long)v);
+                    else w.Write((long)v);
+                }
             }
         }
         Done(w, 0x11, rows.Count);
