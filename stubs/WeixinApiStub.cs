@@ -42,8 +42,7 @@ public class WeixinApiStub
                     break;
                 case "/cgi-bin/menu/create":
                     var menu = Parse(body);
-                    reply = !tokens.Contains(q["access_token"] ?? "") ? Error(40001, "invalid credential")
-                        : !(menu?["button"] is JArray { Count: > 0 }) ? Error(40016, "invalid button size") : null;
+                    reply = Credential(q) ?? (!(menu?["button"] is JArray { Count: > 0 }) ? Error(40016, "invalid button size") : null);
                     if (reply == null)
                     {
                         this.menu = menu;
@@ -72,8 +71,7 @@ public class WeixinApiStub
                     break;
                 case "/cgi-bin/message/custom/send":
                     var message = Parse(body);
-                    reply = !tokens.Contains(q["access_token"] ?? "") ? Error(40001, "invalid credential")
-                        : body.Length == 0 ? Error(44002, "empty post data") : null;
+                    reply = Credential(q) ?? (body.Length == 0 ? Error(44002, "empty post data") : null);
                     if (reply == null)
                     {
                         messages.Add(message);
@@ -94,6 +92,9 @@ public class WeixinApiStub
 
     object Account(System.Collections.Specialized.NameValueCollection q) =>
         q["appid"] != appid ? Error(40013, "invalid appid") : q["secret"] != secret ? Error(40125, "invalid appsecret") : null;
+
+    object Credential(System.Collections.Specialized.NameValueCollection q) =>
+        tokens.Contains(q["access_token"] ?? "") ? null : Error(40001, "invalid credential");
 
     string Issue()
     {
