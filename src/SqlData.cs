@@ -170,6 +170,7 @@ public class SqlData
             Open();
             cmd.Connection = conn;
             object obj = cmd.ExecuteScalar();
+            conn.Close();
             if ((Object.Equals(obj, null)) || (Object.Equals(obj, System.DBNull.Value)))
             {
                 return null;

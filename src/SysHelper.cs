@@ -54,7 +54,7 @@ public class SysHelper
         req.Timeout = 20000;
         byte[] btBodys = Encoding.UTF8.GetBytes(body);
         req.ContentLength = btBodys.Length;
-        req.GetRequestStream().Write(btBodys, 0, btBodys.Length);
+        using (Stream reqStream = req.GetRequestStream()) reqStream.Write(btBodys, 0, btBodys.Length);
         //返回请求反馈
         HttpWebResponse myHttpWebResponse = (HttpWebResponse)req.GetResponse();
         //获得请求返回的流       

@@ -36,7 +36,7 @@ public class WeixinHelper
         string url = SysHelper.WeixinServiceIP + "/cgi-bin/token?grant_type=client_credential&appid=" + appid + "&secret=" + appsecret;
         string json = SysHelper.HttpGet(url);
         JObject jObject = (JObject)JsonConvert.DeserializeObject(json);
-        access_token = jObject["access_token"].ToString();
+        access_token = (jObject["access_token"] ?? throw new System.Exception(json)).ToString();
     }
 
 
@@ -57,14 +57,14 @@ public class WeixinHelper
 
     /// <summary>
     /// Exchanges a one-time sign-in code for the visitor's openid; reusing a code yields an error
-    /// reply, and indexing the missing openid field then throws.
+    /// reply, which is thrown as the exception's message.
     /// </summary>
     public string GetOpenId(string c_code, string appid, string secret)
     {
         string url = SysHelper.WeixinServiceIP + "/sns/oauth2/access_token?appid=" + appid + "&secret=" + secret + "&code=" + c_code + "&grant_type=authorization_code";
         string json = SysHelper.HttpGet(url);
         JObject jObject = (JObject)JsonConvert.DeserializeObject(json);
-        return jObject["openid"].ToString();
+        return (jObject["openid"] ?? throw new System.Exception(json)).ToString();
     }
 
 

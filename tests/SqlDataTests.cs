@@ -61,5 +61,11 @@ public class SqlDataTests
     {
         Assert.True(sql.Exists("select count(*) from T where id=2"));
         Assert.False(sql.Exists("select count(*) from T where id=3"));
+        string conSql = SysHelper.ConSql;
+        SysHelper.ConSql += "Max Pool Size=1;Connect Timeout=3;";
+        SqlData first = new SqlData(), second = new SqlData();
+        SysHelper.ConSql = conSql;
+        Assert.True(first.Exists("select count(*) from T"));
+        Assert.Equal(2, second.GetSingle("select count(*) from T"));
     }
 }
