@@ -16,8 +16,6 @@ public class WeixinApiStub
     readonly string appid, secret;
     readonly HashSet<string> tokens = new HashSet<string>();
     readonly Dictionary<string, string> codes = new Dictionary<string, string>(); // code -> openid, null once used
-    JObject menu;
-    readonly List<JObject> messages = new List<JObject>();
 
     public WeixinApiStub(int port, string appid, string secret)
     {
@@ -45,7 +43,6 @@ public class WeixinApiStub
                     reply = Credential(q) ?? (!(menu?["button"] is JArray { Count: > 0 }) ? Error(40016, "invalid button size") : null);
                     if (reply == null)
                     {
-                        this.menu = menu;
                         Console.WriteLine("menu created: " + menu.ToString(Formatting.None));
                         reply = Error(0, "ok");
                     }
@@ -74,7 +71,6 @@ public class WeixinApiStub
                     reply = Credential(q) ?? (body.Length == 0 ? Error(44002, "empty post data") : null);
                     if (reply == null)
                     {
-                        messages.Add(message);
                         Console.WriteLine("message to " + message?["touser"] + ": " + message?[(string)message?["msgtype"] ?? ""]?.ToString(Formatting.None));
                         reply = Error(0, "ok");
                     }
