@@ -65,10 +65,10 @@ public class SqlData
     public bool ExceSql(string strSqlCom)
     {
         Open();
-        SqlCommand strSql = new SqlCommand(strSqlCom, conn);
+        SqlCommand cmd = new SqlCommand(strSqlCom, conn);
         try
         {
-            strSql.ExecuteNonQuery();
+            cmd.ExecuteNonQuery();
             return true;
         }
         catch
@@ -84,11 +84,11 @@ public class SqlData
     public bool ExceSql(string strSqlCom, params SqlParameter[] parameters)
     {
         Open();
-        SqlCommand strSql = new SqlCommand(strSqlCom, conn);
-        if (parameters != null) strSql.Parameters.AddRange(parameters);
+        SqlCommand cmd = new SqlCommand(strSqlCom, conn);
+        if (parameters != null) cmd.Parameters.AddRange(parameters);
         try
         {
-            strSql.ExecuteNonQuery();
+            cmd.ExecuteNonQuery();
             return true;
         }
         catch
@@ -241,7 +241,7 @@ public class SqlData
             // Produces a fragment like "name":[{...}] with no outer braces, so the caller must
             // wrap it. Every value is quoted as a string and nothing is escaped, so a quote or
             // backslash in the data breaks the JSON.
-            string strJosn = "\"" + JsonName + "\":[";
+            string strJson = "\"" + JsonName + "\":[";
             string strValue = "";
             for (int i = 0; i < dt.Rows.Count; i++)
             {
@@ -265,9 +265,9 @@ public class SqlData
                 }
 
             }
-            strJosn += strValue + "]";
+            strJson += strValue + "]";
 
-            return strJosn;
+            return strJson;
         }
         catch (Exception ex)
         {
@@ -289,15 +289,15 @@ public class SqlData
         for (int i = 0; i < dt.Columns.Count; i++)
         {
             DataColumn dataColumn = dt.Columns[i];
-            string strColumNmae = dataColumn.ColumnName;
-            string strColumType = dataColumn.DataType.ToString().ToLower();
+            string strColumnName = dataColumn.ColumnName;
+            string strColumnType = dataColumn.DataType.ToString().ToLower();
             int strColumLen = dataColumn.MaxLength;//数据长度
 
             if (stringBuilder.ToString().Length > 0)
             {
                 stringBuilder.Append(";");
             }
-            stringBuilder.AppendFormat("{0},{1}", strColumNmae, strColumType);
+            stringBuilder.AppendFormat("{0},{1}", strColumnName, strColumnType);
         }
 
         for (int j = 0; j < dt.Rows.Count; j++)

@@ -24,14 +24,11 @@ public class WeixinUser
     
     }
 
-    /// <summary>
-    /// Despite the parameter name, the value is matched against the openid column.
-    /// </summary>
-    public bool exists(string userid)
+    public bool exists(string openid)
     {
         SqlData sqlhelper = new SqlData();
         string sql = "select * from WeixinUserMapping where openid=@openid";
-        System.Data.DataSet ds = sqlhelper.ExceDS(sql, new SqlParameter("@openid", (object)userid ?? string.Empty));
+        System.Data.DataSet ds = sqlhelper.ExceDS(sql, new SqlParameter("@openid", (object)openid ?? string.Empty));
         return (ds.Tables[0].Rows.Count > 0);
     }
 
