@@ -109,8 +109,7 @@ public class SqlData
     {
         Open();
         SqlCommand cmd = new SqlCommand(sqlCom, conn);
-        SqlDataReader rs = cmd.ExecuteReader();
-        return rs;
+        return cmd.ExecuteReader();
     }
     /// <summary>
     /// CommandTimeout of 180 seconds allows long reports; the connection is closed even when Fill
@@ -189,7 +188,7 @@ public class SqlData
         }
         finally
         {
-            if (cmd != null) ((IDisposable)cmd).Dispose();
+            if (cmd != null) cmd.Dispose();
 
         }
     }
@@ -291,7 +290,6 @@ public class SqlData
             DataColumn dataColumn = dt.Columns[i];
             string strColumnName = dataColumn.ColumnName;
             string strColumnType = dataColumn.DataType.ToString().ToLower();
-            int strColumLen = dataColumn.MaxLength;//数据长度
 
             if (stringBuilder.ToString().Length > 0)
             {

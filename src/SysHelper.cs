@@ -27,11 +27,9 @@ public class SysHelper
 
     public static string HttpGet(string url)
     {
-        string url2 = url;
-
         // The response and stream are not closed if reading throws, and no timeout is set, so the
         // default timeout applies.
-        HttpWebRequest myHWR = (HttpWebRequest)WebRequest.Create(url2);
+        HttpWebRequest myHWR = (HttpWebRequest)WebRequest.Create(url);
   
         //返回请求反馈
        
@@ -66,7 +64,6 @@ public class SysHelper
         myHttpWebResponse.Close();
         sr.Close();
         req.Abort();
-        myHttpWebResponse.Close();
         return tmpstr;
 
 
@@ -94,8 +91,7 @@ public class SysHelper
     /// </summary>
     public static System.Data.DataTable GetNewDataTable(System.Data.DataTable dt, string condition, string sort)
     {
-        System.Data.DataTable dtTemp = new System.Data.DataTable();//创建一个新表
-        dtTemp = dt.Clone();
+        System.Data.DataTable dtTemp = dt.Clone();//创建一个新表
         System.Data.DataRow[] dr = dt.Select(condition, sort);
         for (int i = 0; i < dr.Length; i++)
         {

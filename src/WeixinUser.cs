@@ -20,7 +20,7 @@ public class WeixinUser
         if (exists(openid)) return ;
         SqlData sqlhelper = new SqlData();
         string sql = "insert into WeixinUserMapping(openid, userid) values(@openid,@userid)";
-        sqlhelper.ExceSql(sql, new SqlParameter("@openid", (object)openid ?? string.Empty), new SqlParameter("@userid", (object)userid ?? string.Empty));
+        sqlhelper.ExceSql(sql, new SqlParameter("@openid", openid ?? string.Empty), new SqlParameter("@userid", userid ?? string.Empty));
     
     }
 
@@ -28,7 +28,7 @@ public class WeixinUser
     {
         SqlData sqlhelper = new SqlData();
         string sql = "select * from WeixinUserMapping where openid=@openid";
-        System.Data.DataSet ds = sqlhelper.ExceDS(sql, new SqlParameter("@openid", (object)openid ?? string.Empty));
+        System.Data.DataSet ds = sqlhelper.ExceDS(sql, new SqlParameter("@openid", openid ?? string.Empty));
         return (ds.Tables[0].Rows.Count > 0);
     }
 
@@ -50,9 +50,7 @@ public class WeixinUser
 
     public string getjson(string url)
     {
-        string result = "";
-        result=SysHelper.HttpGet(url);
-        return result;
+        return SysHelper.HttpGet(url);
     }
 
 
@@ -68,7 +66,7 @@ public class WeixinUser
         SqlData sqlhelper = new SqlData();
         string sql = "select userid from WeixinUserMapping where openid=@openid";
 
-        System.Data.DataSet ds = sqlhelper.ExceDS(sql, new SqlParameter("@openid", (object)openid ?? string.Empty));
+        System.Data.DataSet ds = sqlhelper.ExceDS(sql, new SqlParameter("@openid", openid ?? string.Empty));
         if (ds.Tables[0].Rows.Count > 0) {
             result = ds.Tables[0].Rows[0][0].ToString();
         
